@@ -198,11 +198,9 @@ namespace GWDLI
         public static bool ConnectToDomain(string DomainPath)
         {
             bool functionReturnValue = false;
-            Type myType;
             try
             {
-                myType = Type.GetTypeFromProgID("NovellGroupWareAdmin");
-                gSystem = (AdminTypeLibrary.System)Activator.CreateInstance(myType);
+                gSystem = (AdminTypeLibrary.System)Interaction.CreateObject("NovellGroupWareAdmin");
                 gSystem.Connect(DomainPath);
                 gDomain = gSystem.ConnectedDomain;
                 functionReturnValue = true;
