@@ -43,11 +43,11 @@ namespace AdminTypeLibrary
             List<KeyValuePair<DLMembers, string>> memberNames = new List<KeyValuePair<DLMembers, string>>();
             foreach (string iLine in File.ReadAllLines(FileName))
             {
-                string[] Fields = iLine.Trim().Split(new char[] { ' ' }, 2);
                 if (iLine.Trim() == "")
                 {
                     continue;
                 }
+                string[] Fields = iLine.Trim().Split(new char[] { ' ' }, 2);
                 if (char.IsWhiteSpace(iLine[0]))
                 {
                     memberNames.Add(new KeyValuePair<DLMembers, string>(tempList.Membership, iLine.Trim()));
