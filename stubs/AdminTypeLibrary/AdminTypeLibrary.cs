@@ -43,14 +43,15 @@ namespace AdminTypeLibrary
             List<KeyValuePair<DLMembers, string>> memberNames = new List<KeyValuePair<DLMembers, string>>();
             foreach (string iLine in File.ReadAllLines(FileName))
             {
-                if (iLine.Trim() == "")
+                string tmpLine = iLine.Trim();
+                if (tmpLine == "")
                 {
                     continue;
                 }
-                string[] Fields = iLine.Trim().Split(new char[] { ' ' }, 2);
+                string[] Fields = tmpLine.Split(new char[] { ' ' }, 2);
                 if (char.IsWhiteSpace(iLine[0]))
                 {
-                    memberNames.Add(new KeyValuePair<DLMembers, string>(tempList.Membership, iLine.Trim()));
+                    memberNames.Add(new KeyValuePair<DLMembers, string>(tempList.Membership, tmpLine));
                 }
                 else if (Fields[0] == "domain")
                 {
