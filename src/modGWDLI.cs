@@ -354,6 +354,7 @@ namespace GWDLI
                                         break;
                                     }
                                     Console.WriteLine();
+                                    FileNum.Close();
                                     if (Operators.CompareString(Params.LogFile, "", false) != 0)
                                     {
                                         LogFile.Close();
@@ -374,6 +375,7 @@ namespace GWDLI
                                         break;
                                     }
                                     Console.WriteLine();
+                                    FileNum.Close();
                                     if (Operators.CompareString(Params.LogFile, "", false) != 0)
                                     {
                                         LogFile.Close();
@@ -391,6 +393,7 @@ namespace GWDLI
                                     if (!Params.IgnoreErrors)
                                     {
                                         Console.WriteLine();
+                                        FileNum.Close();
                                         if (Operators.CompareString(Params.LogFile, "", false) != 0)
                                         {
                                             LogFile.Close();
@@ -429,6 +432,10 @@ namespace GWDLI
             }
             catch (Exception ex3)
             {
+                if (Operators.CompareString(Params.LogFile, "", false) != 0)
+                {
+                    LogFile.Close();
+                }
                 functionReturnValue = ex3.Message;
             }
             return functionReturnValue;

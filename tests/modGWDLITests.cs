@@ -124,6 +124,8 @@ namespace GWDLI.Tests
             Assert.DoesNotContain("Total Entries", Output);
             Assert.DoesNotContain("2 bob", Output);
             Assert.Equal(Before, DomainFile(DomainPath));
+            // The halted run has let go of the import file, so it can be written again.
+            File.AppendAllText(Path.Combine(DomainPath, "import.txt"), "");
 
             Output = RunImport(DomainPath, "-c");
             Assert.Contains("2 bob,none,add - Object Not Found", Output);
@@ -156,7 +158,10 @@ namespace GWDLI.Tests
             Assert.Contains("Total Entries: 1 Errors: 0", Output);
 
             File.Delete(Path.Combine(DomainPath, "import.txt"));
-            Assert.Contains("ERROR: Could not find file", RunImport(DomainPath));
+            string LogPath = Path.Combine(DomainPath, "errors.log");
+            Assert.Contains("ERROR: Could not find file", RunImport(DomainPath, "-l", LogPath));
+            // The log of a run that could not read its import file is closed too.
+            File.AppendAllText(LogPath, "");
         }
     }
 }
