@@ -181,7 +181,7 @@ namespace GWDLI
                             break;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     Console.WriteLine("ERROR: Invalid Command Line Arguments");
                 }
@@ -205,7 +205,7 @@ namespace GWDLI
                 gDomain = gSystem.ConnectedDomain;
                 functionReturnValue = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 functionReturnValue = false;
             }
@@ -305,7 +305,7 @@ namespace GWDLI
                             {
                                 tempObj = (AdminTypeLibrary.AdminObject)gSystem.Users.ItemByDN(Email, Type.Missing);
                             }
-                            catch (Exception ex1)
+                            catch (Exception)
                             {
                                 tempObj = (AdminTypeLibrary.AdminObject)gSystem.DistributionLists.ItemByDN(Email, Type.Missing);
                             }
