@@ -338,7 +338,7 @@ namespace GWDLI
                             // case.
                             switch (ex2.Message)
                             {
-                                case var @case when @case.Equals("Distribution list not found"):
+                                case "Distribution list not found":
                                     Console.WriteLine(recCount.ToString() + " " + Email + "," + DistList + "," + Action + " - " + "Object Not Found");
                                     if (Operators.CompareString(Params.LogFile, "", false) != 0)
                                     {
@@ -364,7 +364,7 @@ namespace GWDLI
                                     functionReturnValue = ex2.Message + " on record " + recCount.ToString();
                                     return functionReturnValue;
 
-                                case var case1 when case1.Equals("Error adding object to DLMembers collection"):
+                                case "Error adding object to DLMembers collection":
                                     Console.WriteLine(recCount.ToString() + " " + Email + "," + DistList + "," + Action + " - " + "Error adding (may already be a member)");
                                     if (Operators.CompareString(Params.LogFile, "", false) != 0)
                                     {
