@@ -133,7 +133,7 @@ namespace GWDLI
                             // reported by Main.
                             if (i < (CmdArgs.Length - 1))
                             {
-                                tmpStruct.DomainPath = CmdArgs[i + 1].ToString();
+                                tmpStruct.DomainPath = CmdArgs[i + 1];
                                 i = (i + 2);
                             }
                             else
@@ -144,7 +144,7 @@ namespace GWDLI
                         case "-f":
                             if (i < (CmdArgs.Length - 1))
                             {
-                                tmpStruct.ImportFile = CmdArgs[i + 1].ToString();
+                                tmpStruct.ImportFile = CmdArgs[i + 1];
                                 // A path that starts with a backslash is joined to the current
                                 // directory.
                                 if (tmpStruct.ImportFile.IndexOf("\\") == 0)
@@ -164,7 +164,7 @@ namespace GWDLI
                             // disabled.
                             if (i < (CmdArgs.Length - 1))
                             {
-                                tmpStruct.LogFile = CmdArgs[i + 1].ToString();
+                                tmpStruct.LogFile = CmdArgs[i + 1];
                                 i = (i + 2);
                             }
                             else
