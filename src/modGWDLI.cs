@@ -23,7 +23,7 @@ namespace GWDLI
             ParamStruct Params;
 
             Console.WriteLine();
-            Console.WriteLine(("GroupWise Distribution List Import (GWDLI) Version " + System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileMajorPart) + "." + System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileMinorPart + "  Build: " + System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileBuildPart);
+            Console.WriteLine("GroupWise Distribution List Import (GWDLI) Version " + System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileMajorPart + "." + System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileMinorPart + "  Build: " + System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileBuildPart);
             Console.WriteLine();
 
             Params = CheckArgs(CmdArgs);
@@ -134,7 +134,7 @@ namespace GWDLI
                             if (i < (CmdArgs.Length - 1))
                             {
                                 tmpStruct.DomainPath = CmdArgs[i + 1];
-                                i = (i + 2);
+                                i = i + 2;
                             }
                             else
                             {
@@ -149,10 +149,10 @@ namespace GWDLI
                                 // directory.
                                 if (tmpStruct.ImportFile.IndexOf("\\") == 0)
                                 {
-                                    tmpStruct.ImportFile = ((Environment.CurrentDirectory + tmpStruct.ImportFile));
+                                    tmpStruct.ImportFile = Environment.CurrentDirectory + tmpStruct.ImportFile;
                                 }
 
-                                i = (i + 2);
+                                i = i + 2;
                             }
                             else
                             {
@@ -165,11 +165,11 @@ namespace GWDLI
                             if (i < (CmdArgs.Length - 1))
                             {
                                 tmpStruct.LogFile = CmdArgs[i + 1];
-                                i = (i + 2);
+                                i = i + 2;
                             }
                             else
                             {
-                                i = (i + 1);
+                                i = i + 1;
                             }
                             break;
                         case "-c":
@@ -248,12 +248,12 @@ namespace GWDLI
                 while (FileNum.Peek() >= 0)
                 {
                     iLine = FileNum.ReadLine();
-                    lineCount = (lineCount + 1);
+                    lineCount = lineCount + 1;
                     // Fields are comma separated in the order member, list, action. InStr and Mid
                     // are 1-based, so j is the comma's position and Mid(iLine, 1, j - 1) is the
                     // text before it. For "a,b,c", Email becomes "a" and DistList becomes "b", and
                     // the "c" left after the last comma is assigned below.
-                    if (((Strings.InStr(iLine, ",", CompareMethod.Binary)) > 0))
+                    if (Strings.InStr(iLine, ",", CompareMethod.Binary) > 0)
                     {
                         j = Strings.InStr(iLine, ",", CompareMethod.Binary);
                         i = 1;
@@ -295,7 +295,7 @@ namespace GWDLI
 
                         try
                         {
-                            recCount = (recCount + 1);
+                            recCount = recCount + 1;
                             tempDist = gSystem.DistributionLists.ItemByDN(DistList, Type.Missing);
                             // The member name is looked up as a user first. If that lookup throws,
                             // it is looked up as a distribution list, so nested lists can be
