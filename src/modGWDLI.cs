@@ -242,12 +242,12 @@ namespace GWDLI
                 AdminTypeLibrary.DLMember tempMember;
                 AdminTypeLibrary.DLMembers tempMembers;
                 int lineCount = 0;
-                System.IO.StreamReader FileNum = new System.IO.StreamReader(Params.ImportFile);
+                System.IO.StreamReader ImportFile = new System.IO.StreamReader(Params.ImportFile);
                 // Peek returns -1 at end of file, so this loop reads every line, including a last
                 // line with no line break.
-                while (FileNum.Peek() >= 0)
+                while (ImportFile.Peek() >= 0)
                 {
-                    iLine = FileNum.ReadLine();
+                    iLine = ImportFile.ReadLine();
                     lineCount = lineCount + 1;
                     // Fields are comma separated in the order member, list, action. InStr and Mid
                     // are 1-based, so j is the comma's position and Mid(iLine, 1, j - 1) is the
@@ -354,7 +354,7 @@ namespace GWDLI
                                         break;
                                     }
                                     Console.WriteLine();
-                                    FileNum.Close();
+                                    ImportFile.Close();
                                     if (Operators.CompareString(Params.LogFile, "", false) != 0)
                                     {
                                         LogFile.Close();
@@ -375,7 +375,7 @@ namespace GWDLI
                                         break;
                                     }
                                     Console.WriteLine();
-                                    FileNum.Close();
+                                    ImportFile.Close();
                                     if (Operators.CompareString(Params.LogFile, "", false) != 0)
                                     {
                                         LogFile.Close();
@@ -393,7 +393,7 @@ namespace GWDLI
                                     if (!Params.IgnoreErrors)
                                     {
                                         Console.WriteLine();
-                                        FileNum.Close();
+                                        ImportFile.Close();
                                         if (Operators.CompareString(Params.LogFile, "", false) != 0)
                                         {
                                             LogFile.Close();
@@ -416,7 +416,7 @@ namespace GWDLI
                         }
                     }
                 }
-                FileNum.Close();
+                ImportFile.Close();
                 Console.WriteLine();
                 Console.WriteLine("Total Entries: " + recCount.ToString() + " Errors: " + errCount.ToString());
                 Console.WriteLine();
